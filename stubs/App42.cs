@@ -39,28 +39,23 @@ namespace com.shephertz.app42.paas.sdk.csharp {
 
 namespace com.shephertz.app42.paas.sdk.csharp.game {
     public class Game {
-        readonly string name;
         readonly IList<Score> scores;
 
-        public Game(string name, IList<Score> scores) {
-            this.name = name;
+        public Game(IList<Score> scores) {
             this.scores = scores;
         }
 
-        public string GetName() { return name; }
         public IList<Score> GetScoreList() { return scores; }
 
         public class Score {
-            readonly string userName, rank;
+            readonly string rank;
             readonly double value;
 
-            public Score(string userName, double value, int rank) {
-                this.userName = userName;
+            public Score(double value, int rank) {
                 this.value = value;
                 this.rank = rank.ToString();
             }
 
-            public string GetUserName() { return userName; }
             public double GetValue() { return value; }
             public string GetRank() { return rank; }
         }
@@ -74,7 +69,7 @@ namespace com.shephertz.app42.paas.sdk.csharp.game {
                     all[gameName] = game = new Dictionary<string, double>();
                 double best = game[userName] = game.TryGetValue(userName, out double old) ? Math.Max(old, score) : score;
                 File.WriteAllText(StorePath, JsonSerializer.Serialize(all, new JsonSerializerOptions { WriteIndented = true }));
-                return new Game(gameName, new List<Game.Score> { new Game.Score(userName, best, Rank(game, best)) });
+                return new Game(new List<Game.Score> { new Game.Score(best, Rank(game, best)) });
             });
         }
 
@@ -83,15 +78,15 @@ namespace com.shephertz.app42.paas.sdk.csharp.game {
                 var game = Find(gameName);
                 if (!game.TryGetValue(userName, out double best))
                     throw new Exception("App42NotFoundException: no score of user '" + userName + "' in game '" + gameName + "'");
-                return new Game(gameName, new List<Game.Score> { new Game.Score(userName, best, Rank(game, best)) });
+                return new Game(new List<Game.Score> { new Game.Score(best, Rank(game, best)) });
             });
         }
 
         public void GetTopNRankers(string gameName, int max, App42CallBack callBack) {
             Answer(callBack, () => {
                 var game = Find(gameName);
-                return new Game(gameName, game.OrderByDescending(e => e.Value).ThenBy(e => e.Key, StringComparer.Ordinal).Take(max)
-                    .Select(e => new Game.Score(e.Key, e.Value, Rank(game, e.Value))).ToList());
+                return new Game(game.OrderByDescending(e => e.Value).ThenBy(e => e.Key, StringComparer.Ordinal).Take(max)
+                    .Select(e => new Game.Score(e.Value, Rank(game, e.Value))).ToList());
             });
         }
 
