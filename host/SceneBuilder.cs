@@ -264,7 +264,8 @@ public static class SceneBuilder {
         /// <summary>
         /// Turns the solved layout by the given (group, angle) turns, stores the result as the
         /// sphere's TutorialState, and gives the tutorial a camera step and then one step undoing
-        /// each turn, newest first. IDs, vectors and groups belong to the place a segment ends in.
+        /// each turn, newest first, on the segment at the top right front. IDs, vectors and groups
+        /// belong to the place a segment ends in.
         /// </summary>
         static void SetupTutorial(Tutorial tutorial, Sphere sphere, SphereSegment[] segments, GameObject hint, params (int Id, float Angle)[] turns) {
             Vector3[] pos = Enumerable.Range(0, 8).Select(Octant).ToArray();
@@ -280,7 +281,7 @@ public static class SceneBuilder {
                 }
                 undo.Insert(0, new Tutorial.Step {
                     GroupID = id, PositiveRotation = angle < 0, TargetAngle = angles[id],
-                    UnlockedSegments = Enumerable.Range(0, 8).Where(i => InGroup(id, pos[i])).Select(i => segments[i]).ToList()
+                    UnlockedSegments = Enumerable.Range(0, 8).Where(i => InGroup(id, pos[i]) && pos[i] == Octant(3)).Select(i => segments[i]).ToList()
                 });
                 angles[id] += angle;
             }

@@ -124,7 +124,6 @@ namespace UnityEngine
             get { return materialField ?? (materialField = new Material()); }
             set { materialField = value; }
         }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
     }
 
     public sealed class MeshRenderer : Renderer { }

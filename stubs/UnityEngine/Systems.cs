@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public static float time { get { return (float)(inFixed ? fixedTimeD : timeD); } }
         public static float deltaTime { get { return inFixed ? fixedDeltaTime : delta; } }
-        public static float unscaledTime { get { return (float)unscaledTimeD; } }
         public static float unscaledDeltaTime { get { return unscaledDelta; } }
         public static float realtimeSinceStartup { get { return (float)unscaledTimeD; } }
         public static float timeScale { get; set; } = 1f;
