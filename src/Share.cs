@@ -9,17 +9,16 @@ public class Share : MonoBehaviour {
             float time = PlayerPrefs.GetFloat("BestTime");
             TimeSpan tspan = TimeSpan.FromSeconds(time);
             int minutes = tspan.Minutes;
-            // Adds whole hours as minutes; days are dropped, so a time of a day or more loses
-            // them.
-            for (int i = 0; i < tspan.Hours; i++) {
+            // Adds whole hours, days included, as minutes.
+            for (int i = 0; i < (int) tspan.TotalHours; i++) {
                 minutes += 60;
             }
             int seconds = tspan.Seconds;
             string min = minutes.ToString();
-            // Only the last digit decides singular, so 11 reads "11 minute".
-            min += (min[min.Length - 1] == '1') ? " minute" : " minutes";
+            // Only exactly one takes the singular.
+            min += (minutes == 1) ? " minute" : " minutes";
             string sec = seconds.ToString();
-            sec += (sec[sec.Length - 1] == '1') ? " second" : " seconds";
+            sec += (seconds == 1) ? " second" : " seconds";
             
             string message;
             // Milliseconds and moves are shown only when pro mode is on and a best move count
@@ -28,9 +27,9 @@ public class Share : MonoBehaviour {
                 int moves = PlayerPrefs.GetInt("BestMoves");
                 int milli = tspan.Milliseconds;
                 string mil = milli.ToString();
-                mil += (mil[mil.Length - 1] == '1') ? " millisecond" : " milliseconds";
+                mil += (milli == 1) ? " millisecond" : " milliseconds";
                 string mov = moves.ToString();
-                mov += (mov[mov.Length - 1] == '1') ? " move" : " moves";
+                mov += (moves == 1) ? " move" : " moves";
                 message = "I just solved Lion's Sphere, a unique complicated puzzle, in " + min + " " + sec + " " + mil + " and " + mov + "!";
             }
             else {

@@ -152,7 +152,7 @@ public class RuleTests : Game {
     [Theory]
     [InlineData(61f, 0, -1, "1 minute and 1 second")]
     [InlineData(125f, 0, -1, "2 minutes and 5 seconds")]
-    [InlineData(3725f, 0, -1, "62 minutes and 5 seconds")]
+    [InlineData(90081f, 0, -1, "1501 minutes and 21 seconds")]
     [InlineData(125f, 1, -1, "2 minutes and 5 seconds")]
     [InlineData(61.5f, 1, 1, "1 minute 1 second 500 milliseconds and 1 move")]
     [InlineData(125f, 0, 2, "2 minutes and 5 seconds")]
