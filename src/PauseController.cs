@@ -134,7 +134,7 @@ public class PauseController : MonoBehaviour {
 
     public void Unpause() {
         StopCoroutine("unpause");
-        StartCoroutine(unpause());
+        StartCoroutine("unpause");
     }
 
     private IEnumerator unpause() {

@@ -37,7 +37,7 @@ public class UIHelpButton : MonoBehaviour {
             if (d > duration)
                 duration = d;
         }
-        StartCoroutine(showHelp(duration));
+        StartCoroutine("showHelp", duration);
         DOVirtual.DelayedCall(duration, hideSphere);
     }
 
@@ -74,8 +74,6 @@ public class UIHelpButton : MonoBehaviour {
             go.SetActive(false);
         }
         SphereSwitcher.Instance.CurrentSphere.gameObject.SetActive(true);
-        // A string-based StopCoroutine stops only coroutines started by name; showHelp was started
-        // by IEnumerator.
         StopCoroutine("showHelp");
         float duration = 0;
         foreach (EasyTween t in helpTweens) {

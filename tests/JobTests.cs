@@ -134,6 +134,8 @@ public class JobTests : Game {
         Assert.False(UIHelpButton.HelpActive || On("HelpPanel") || On("HelpSphere8Colors"));
         Assert.True(On("Sphere8Colors"));
         Assert.Equal(1, Time.timeScale);
+        Run("click Help", "click CloseHelp", "wait 1");
+        Assert.False(On("HelpSphere8Colors"));
     }
 
     [Fact]

@@ -294,7 +294,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
 
-        public Coroutine StartCoroutine(string methodName)
+        public Coroutine StartCoroutine(string methodName, object value = null)
         {
             MethodInfo m = Engine.FindMethod(GetType(), methodName);
             if (m == null)
@@ -302,14 +302,11 @@ namespace UnityEngine
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            return Engine.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
+            return Engine.StartCoroutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null), methodName);
         }
 
         // Stops only the coroutines that were started by this name.
         public void StopCoroutine(string methodName) { Engine.StopCoroutines(c => c.owner == this && c.name == methodName); }
-        public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(c => c.owner == this && c.routine == routine); }
-        public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(c => c == routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(c => c.owner == this); }
 
         public void Invoke(string methodName, float time) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, due = Time.timeD + time }); }
         public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == this); }
