@@ -94,14 +94,8 @@ public class Commands {
             Console.WriteLine("no button named " + name);
             return false;
         }
-        string why = !button.gameObject.activeInHierarchy ? "is not shown"
-            : !button.enabled ? "is disabled"
-            : !button.interactable ? "is not interactable"
-            : TweenClosed(button.transform) ? "is hidden (its tween is closed)" : Cover(button.transform);
-        if (why != null) {
-            Console.WriteLine(name + " " + why);
+        if (!Reachable(name, button))
             return false;
-        }
         button.onClick.Invoke();
         Frames(1);
         return true;
@@ -112,16 +106,24 @@ public class Commands {
             Console.WriteLine("no toggle named " + name);
             return false;
         }
-        string why = !toggle.gameObject.activeInHierarchy ? "is not shown"
-            : !toggle.interactable ? "is not interactable"
-            : TweenClosed(toggle.transform) ? "is hidden (its tween is closed)" : Cover(toggle.transform);
-        if (why != null) {
-            Console.WriteLine(name + " " + why);
+        if (!Reachable(name, toggle))
             return false;
-        }
         toggle.isOn = on;
         Frames(1);
         return true;
+    }
+
+    /// <summary>
+    /// Whether the player could use the control now; if not, prints why.
+    /// </summary>
+    bool Reachable(string name, Selectable control) {
+        string why = !control.gameObject.activeInHierarchy ? "is not shown"
+            : !control.enabled ? "is disabled"
+            : !control.interactable ? "is not interactable"
+            : TweenClosed(control.transform) ? "is hidden (its tween is closed)" : Cover(control.transform);
+        if (why != null)
+            Console.WriteLine(name + " " + why);
+        return why == null;
     }
 
     /// <summary>

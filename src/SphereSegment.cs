@@ -53,11 +53,15 @@ public class SphereSegment : MonoBehaviour {
     }
 
     public List<ListWrapper> GetVectors() {
-        return vectors.ConvertAll(w => new ListWrapper { Vectors = new List<Vector3>(w.Vectors) });
+        return copy(vectors);
     }
 
     public void SetVectors(List<ListWrapper> vectors) {
-        this.vectors = vectors.ConvertAll(w => new ListWrapper { Vectors = new List<Vector3>(w.Vectors) });
+        this.vectors = copy(vectors);
+    }
+
+    private static List<ListWrapper> copy(List<ListWrapper> vectors) {
+        return vectors.ConvertAll(w => new ListWrapper { Vectors = new List<Vector3>(w.Vectors) });
     }
 
     public bool ContainsID(int id) {
