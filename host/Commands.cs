@@ -127,14 +127,17 @@ public class Commands {
     }
 
     /// <summary>
-    /// Why a control can't be reached: a shown overlay drawn after it (and not holding it) covers it.
+    /// Why a control can't be reached: a shown overlay drawn after it (and not holding it) covers it,
+    /// unless all its tweened panels have closed (they slide away before the overlay hides).
     /// </summary>
     string Cover(Transform control) {
         List<Transform> order = new List<Transform>();
         foreach (GameObject root in scene.Roots)
             Walk(root.transform, order);
         foreach (GameObject overlay in scene.Overlays) {
-            if (overlay.activeInHierarchy && order.IndexOf(overlay.transform) > order.IndexOf(control) && !Within(control, overlay.transform))
+            EasyTween[] panels = overlay.GetComponentsInChildren<EasyTween>();
+            bool slidAway = panels.Length > 0 && panels.All(t => !t.IsObjectOpened());
+            if (overlay.activeInHierarchy && !slidAway && order.IndexOf(overlay.transform) > order.IndexOf(control) && !Within(control, overlay.transform))
                 return "is behind " + overlay.name;
         }
         return null;

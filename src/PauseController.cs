@@ -130,6 +130,7 @@ public class PauseController : MonoBehaviour {
             SphereSwitcher.CurrentSphere.OnPause();
         SphereSwitcher.CameraBehaviour.OnPause();
         StopCoroutine("unpause");
+        DOTween.Kill("ClosePause");
     }
 
     public void Unpause() {
@@ -149,7 +150,7 @@ public class PauseController : MonoBehaviour {
             t.OpenCloseObjectAnimation();
         }
         // Hides the panel only after the longest closing tween has finished.
-        DOVirtual.DelayedCall(duration, close);
+        DOVirtual.DelayedCall(duration, close).SetId("ClosePause");
     }
 
     private void close() {

@@ -38,7 +38,7 @@ public class UIHelpButton : MonoBehaviour {
                 duration = d;
         }
         StartCoroutine("showHelp", duration);
-        DOVirtual.DelayedCall(duration, hideSphere);
+        DOVirtual.DelayedCall(duration, hideSphere).SetId("HideSphere");
     }
 
     private IEnumerator showHelp(float duration) {
@@ -75,6 +75,7 @@ public class UIHelpButton : MonoBehaviour {
         }
         SphereSwitcher.Instance.CurrentSphere.gameObject.SetActive(true);
         StopCoroutine("showHelp");
+        DOTween.Kill("HideSphere");
         float duration = 0;
         foreach (EasyTween t in helpTweens) {
             float d = t.GetAnimationDuration();

@@ -118,6 +118,9 @@ public class JobTests : Game {
         Run("click Pause", "click PauseLevel2", "click SwitchYes", "wait 0.5");
         Assert.Same(S.Sphere4Colors, Sp);
         Assert.False(PauseController.Paused || On("Sphere2Colors"));
+        Run("click Pause", "wait 0.5", "click Resume", "wait 0.1", "click Pause", "wait 1");
+        Assert.True(PauseController.Paused && On("PauseMenu"));
+        Assert.Equal(0, Time.timeScale);
     }
 
     [Fact]
@@ -136,6 +139,7 @@ public class JobTests : Game {
         Assert.Equal(1, Time.timeScale);
         Run("click Help", "click CloseHelp", "wait 1");
         Assert.False(On("HelpSphere8Colors"));
+        Assert.True(On("Sphere8Colors"));
     }
 
     [Fact]
