@@ -135,12 +135,15 @@ public class Commands {
         foreach (GameObject root in scene.Roots)
             Walk(root.transform, order);
         foreach (GameObject overlay in scene.Overlays) {
-            EasyTween[] panels = overlay.GetComponentsInChildren<EasyTween>();
-            bool slidAway = panels.Length > 0 && panels.All(t => !t.IsObjectOpened());
-            if (overlay.activeInHierarchy && !slidAway && order.IndexOf(overlay.transform) > order.IndexOf(control) && !Within(control, overlay.transform))
+            if (overlay.activeInHierarchy && !SlidAway(overlay) && order.IndexOf(overlay.transform) > order.IndexOf(control) && !Within(control, overlay.transform))
                 return "is behind " + overlay.name;
         }
         return null;
+    }
+
+    static bool SlidAway(GameObject overlay) {
+        EasyTween[] panels = overlay.GetComponentsInChildren<EasyTween>();
+        return panels.Length > 0 && panels.All(t => !t.IsObjectOpened());
     }
 
     static bool Within(Transform t, Transform ancestor) {
