@@ -131,6 +131,10 @@ public class PauseController : MonoBehaviour {
         SphereSwitcher.CameraBehaviour.OnPause();
         StopCoroutine("unpause");
         DOTween.Kill("ClosePause");
+        foreach (EasyTween t in Tweens) {
+            if (!t.IsObjectOpened())
+                t.OpenCloseObjectAnimation();
+        }
     }
 
     public void Unpause() {

@@ -31,11 +31,14 @@ public class UIHelpButton : MonoBehaviour {
             SphereSwitcher.Instance.CurrentSphere.OnPause();
         SphereSwitcher.Instance.CameraBehaviour.OnPause();
         Help.SetActive(true);
+        DOTween.Kill("HideHelp");
         float duration = 0;
         foreach (EasyTween t in helpTweens) {
             float d = t.GetAnimationDuration();
             if (d > duration)
                 duration = d;
+            if (!t.IsObjectOpened())
+                t.OpenCloseObjectAnimation();
         }
         StartCoroutine("showHelp", duration);
         DOVirtual.DelayedCall(duration, hideSphere).SetId("HideSphere");
@@ -83,7 +86,7 @@ public class UIHelpButton : MonoBehaviour {
                 duration = d;
             t.OpenCloseObjectAnimation();
         }
-        DOVirtual.DelayedCall(duration, hideHelp);
+        DOVirtual.DelayedCall(duration, hideHelp).SetId("HideHelp");
     }
 
     private void hideHelp() {

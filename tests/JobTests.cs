@@ -121,6 +121,8 @@ public class JobTests : Game {
         Run("click Pause", "wait 0.5", "click Resume", "wait 0.1", "click Pause", "wait 1");
         Assert.True(PauseController.Paused && On("PauseMenu"));
         Assert.Equal(0, Time.timeScale);
+        Run("click Resume", "wait 1");
+        Assert.False(PauseController.Paused || On("PauseMenu"));
     }
 
     [Fact]
@@ -139,6 +141,9 @@ public class JobTests : Game {
         Assert.Equal(1, Time.timeScale);
         Run("click Help", "click CloseHelp", "wait 1");
         Assert.False(On("HelpSphere8Colors"));
+        Assert.True(On("Sphere8Colors"));
+        Run("click Help", "wait 1", "click CloseHelp", "wait 0.1", "click Help", "wait 1", "click CloseHelp", "wait 1");
+        Assert.False(UIHelpButton.HelpActive || On("HelpSphere8Colors"));
         Assert.True(On("Sphere8Colors"));
     }
 
