@@ -66,11 +66,13 @@ public class CameraBehaviour : MonoBehaviour
             return;
         }
 
+        // _touchId holds the tracked finger's fingerId; indices shift when another finger lifts.
+        int touchIndex = -1;
         for (int i = 0; i < Input.touchCount; i++)
         {
             // The tracked touch ended, so release it and finish a pending tutorial step once the
             // drag is over.
-            if (_touchId == i)
+            if (_touchId == Input.GetTouch(i).fingerId)
             {
                 if (Input.GetTouch(i).phase == TouchPhase.Ended || Input.GetTouch(i).phase == TouchPhase.Canceled)
                 {
@@ -82,12 +84,14 @@ public class CameraBehaviour : MonoBehaviour
                     }
                     break;
                 }
+                touchIndex = i;
             }
 
             // Only the first new touch is taken while none is tracked; later fingers are ignored.
             if (Input.GetTouch(i).phase == TouchPhase.Began && _touchId == -1)
             {
-                _touchId = i;
+                _touchId = Input.GetTouch(i).fingerId;
+                touchIndex = i;
                 // Marks a fresh press so FixedUpdate can raycast once to see whether it started on
                 // the sphere.
                 mouseDown = true;
@@ -95,9 +99,9 @@ public class CameraBehaviour : MonoBehaviour
             }
         }
 
-        if (_touchId > -1)
+        if (touchIndex > -1)
         {
-            var touch = Input.GetTouch(_touchId);
+            var touch = Input.GetTouch(touchIndex);
             mousePressed = (touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved);
             mousePosition = touch.position;
         }
@@ -144,7 +148,7 @@ public class CameraBehaviour : MonoBehaviour
 
     public void OnPause()
     {
-        // Drops the tracked touch so a stale index is not read after resuming.
+        // Drops the tracked touch so a stale one is not read after resuming.
         _touchId = -1;
     }
 }

@@ -21,6 +21,7 @@ public class PauseController : MonoBehaviour {
     private int unlockedLevel;
     private int preselectedLevel;
     private bool restarting;
+    private bool unpausing;
 
     public void PlayLevel1() {
         preselectedLevel = 0;
@@ -62,10 +63,10 @@ public class PauseController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Ignored unless paused, so repeated confirmations switch only once.
+    /// Ignored unless paused and not yet unpausing, so repeated confirmations switch only once.
     /// </summary>
     public void Play() {
-        if (!Paused)
+        if (!Paused || unpausing)
             return;
         Unpause();
         switch (preselectedLevel) {
@@ -122,6 +123,7 @@ public class PauseController : MonoBehaviour {
 
     public void Pause() {
         Paused = true;
+        unpausing = false;
         // With timeScale at 0, unpause timing uses DOTween, and close restores the time scale.
         Time.timeScale = 0;
         gameObject.SetActive(true);
@@ -138,6 +140,7 @@ public class PauseController : MonoBehaviour {
     }
 
     public void Unpause() {
+        unpausing = true;
         StopCoroutine("unpause");
         StartCoroutine("unpause");
     }

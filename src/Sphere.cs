@@ -381,17 +381,20 @@ public class Sphere : MonoBehaviour {
             TimeElapsed = MaximumTimeElapsed;
 
         #region Mouse/Touch Input
-        // Only one finger is tracked. _touchId holds a touch index, not a fingerId, so the tracked
-        // touch is whatever sits at that index.
+        // Only one finger is tracked. _touchId holds its fingerId, as indices shift when another
+        // finger lifts.
+        int touchIndex = -1;
         for(int i = 0; i < Input.touchCount; ++i) {
-            if(_touchId == i) {
+            if(_touchId == Input.GetTouch(i).fingerId) {
                 if(Input.GetTouch(i).phase == TouchPhase.Ended || Input.GetTouch(i).phase == TouchPhase.Canceled) {
                     _touchId = -1;
                     mouseUp = true;
                     break;
                 }
+                touchIndex = i;
             } else if(Input.GetTouch(i).phase == TouchPhase.Began && _touchId == -1) {
-                _touchId = i;
+                _touchId = Input.GetTouch(i).fingerId;
+                touchIndex = i;
                 mouseUp = false;
                 mouseDown = true;
                 mousePressedTime = Time.time;
@@ -403,8 +406,8 @@ public class Sphere : MonoBehaviour {
             }
         }
 
-        if(_touchId > -1) {
-            var touch = Input.GetTouch(_touchId);
+        if(touchIndex > -1) {
+            var touch = Input.GetTouch(touchIndex);
             mousePressed = touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved;
             mouseUp = touch.phase == TouchPhase.Ended;
             mousePosition = touch.position;
@@ -755,7 +758,7 @@ public class Sphere : MonoBehaviour {
             RaycastHit raycastHit;
             if(Physics.Raycast(cameraPosition, Camera.main.ScreenToWorldPoint(mousePosition) - cameraPosition, out raycastHit, distance)) {
                 SphereSegment segment = raycastHit.transform.GetComponent<SphereSegment>() ?? raycastHit.transform.GetComponentInParent<SphereSegment>();
-                if(segment.ContainsID(selectedGroup.ID) && segment != selectedSegment)
+                if(segment != null && segment.ContainsID(selectedGroup.ID) && segment != selectedSegment)
                     selectedSegment = segment;
             }
         }

@@ -10,7 +10,7 @@ public class UIBannerOffset : MonoBehaviour {
 
     private bool applied;
     /// <summary>
-    /// The static list is never pruned, so destroyed instances stay in it.
+    /// Each instance leaves the static list when it is destroyed.
     /// </summary>
     private static List<UIBannerOffset> list = new List<UIBannerOffset>();
     private static bool bannerShown;
@@ -19,6 +19,10 @@ public class UIBannerOffset : MonoBehaviour {
         list.Add(this);
         // Objects created after a banner appears pick up the current state at once.
         OnBannerShown(bannerShown);
+    }
+
+    private void OnDestroy() {
+        list.Remove(this);
     }
 
     private void OnBannerShown(bool shown) {

@@ -52,6 +52,27 @@ public class JobTests : Game {
         Run("drag 60 100 120 0 0.5");
         Assert.NotEqual(Quaternion.identity, S.CameraBehaviour.transform.rotation);
         Assert.Equal(1, Sp.Rotations);
+        // A drag that turns aside goes circular; its ray then meets a collider that is no segment.
+        Vector3 eye = S.Camera.transform.position;
+        SphereSegment s = Sp.segments.Where(x => x.ContainsID(2)).OrderBy(x => (x.Center - eye).sqrMagnitude).First();
+        Vector3 p = S.Camera.WorldToScreenPoint(s.Center), d = Quaternion.Inverse(S.Camera.transform.rotation) * s.GetDirections(2)[0];
+        Vector2 at = new Vector2(p.x, p.y), along = new Vector2(d.x, d.y).normalized, aside = new Vector2(-along.y, along.x);
+        Vector2 end = at + along * 30 + aside * 210;
+        SphereCollider post = new GameObject("Post").AddComponent<SphereCollider>();
+        post.transform.position = S.Camera.ScreenToWorldPoint(new Vector3(end.x, end.y, 2));
+        post.radius = 0.2f;
+        int from = Log.Length;
+        Engine.TouchDown(at);
+        Commands.Frames(2);
+        for (int i = 0; i < 40; i++) {
+            at += i < 5 ? along * 6 : aside * 6;
+            Engine.TouchMove(at);
+            Commands.Frames(1);
+        }
+        Engine.TouchUp();
+        Commands.Frames(40);
+        Assert.DoesNotContain("Error:", Log.Substring(from));
+        Assert.Contains("Sound: RotationCanceled", Log.Substring(from));
     }
 
     [Fact]
@@ -255,6 +276,7 @@ public class JobTests : Game {
     [Fact]
     public void AdsShowByLevelOffsetTheUiAndStopOnceRemoved() {
         Start("LastAssembledType=2 Tutorial0=1");
+        UnityEngine.Object.Destroy(new GameObject("Gone").AddComponent<UIBannerOffset>().gameObject);
         string said = Run("click Play", "wait 0.5");
         Assert.Contains("Ad hidden: banner", said);
         Assert.DoesNotContain("Ad shown", said);

@@ -252,6 +252,12 @@ namespace UnityEngine
         }
     }
 
+    // Thrown by a destroyed component that is still used, as Unity does.
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
@@ -260,7 +266,12 @@ namespace UnityEngine
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-        public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
+        public T GetComponent<T>()
+        {
+            if (destroyed)
+                throw new MissingReferenceException("The " + GetType().Name + " has been destroyed but is still used.");
+            return gameObject.GetComponent<T>();
+        }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
