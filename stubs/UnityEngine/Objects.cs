@@ -265,18 +265,24 @@ namespace UnityEngine
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-        public T GetComponent<T>()
+        // The lookups below go through its object, which a destroyed component no longer reaches.
+        GameObject Live
         {
-            if (destroyed)
-                throw new MissingReferenceException("The " + GetType().Name + " has been destroyed but is still used.");
-            return gameObject.GetComponent<T>();
+            get
+            {
+                if (destroyed)
+                    throw new MissingReferenceException("The " + GetType().Name + " has been destroyed but is still used.");
+                return gameObject;
+            }
         }
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>(bool includeInactive = false) { return gameObject.GetComponentInParent<T>(includeInactive); }
-        public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
+
+        public Component GetComponent(Type type) { return Live.GetComponent(type); }
+        public T GetComponent<T>() { return Live.GetComponent<T>(); }
+        public T[] GetComponents<T>() { return Live.GetComponents<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive = false) { return Live.GetComponentInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Live.GetComponentsInChildren<T>(includeInactive); }
+        public T GetComponentInParent<T>(bool includeInactive = false) { return Live.GetComponentInParent<T>(includeInactive); }
+        public void SendMessage(string methodName, object value = null) { Live.SendMessage(methodName, value); }
     }
 
     public class Behaviour : Component
