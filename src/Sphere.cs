@@ -95,7 +95,7 @@ public class Sphere : MonoBehaviour {
     }
 
     void OnEnable() {
-        _isAssambled = false;
+        _isAssembled = false;
     }
 
     public void StartAnimation() {
@@ -183,7 +183,7 @@ public class Sphere : MonoBehaviour {
             SphereInnerColorController.Instance.Reset();
         }
 
-        _isAssambled = false;
+        _isAssembled = false;
         Animating = false;
         snapping = false;
         snapTarget = 0;
@@ -292,7 +292,7 @@ public class Sphere : MonoBehaviour {
     float randomRotationStartTime;
     float randomRotationT;
 
-    private bool _isAssambled = false;
+    private bool _isAssembled = false;
     private SideHelper[] _sideHelpers;
 
     public bool SphereAssembled() {
@@ -330,12 +330,12 @@ public class Sphere : MonoBehaviour {
     public bool SphereGotAssembled() {
         // A win is reported only when the sphere is at rest, at least one move has been made, and
         // it is assembled. SimulateWin forces the flag.
-        return _isAssambled || (selectedSegment == null && !reverting && SphereAssembled() && Rotations > 0);
+        return _isAssembled || (selectedSegment == null && !reverting && SphereAssembled() && Rotations > 0);
     }
 
     public void SimulateWin()
     {
-        _isAssambled = true;
+        _isAssembled = true;
     }
 
     public void Revert() {
@@ -474,10 +474,10 @@ public class Sphere : MonoBehaviour {
                 if(!useOriginalDirection)
                     UpdatePositiveDirection(movement);
                 float positiveAngularDifference = Vector2.Angle(movement, useOriginalDirection ? originalPositiveDirection : positiveDirection);
-                float negativeAngularDifferece = Vector2.Angle(movement, useOriginalDirection ? originalNegativeDirection : negativeDirection);
+                float negativeAngularDifference = Vector2.Angle(movement, useOriginalDirection ? originalNegativeDirection : negativeDirection);
                 // The drag moves the group only by its projection onto the nearer of the two
                 // directions. The sign of the rotation follows which direction was nearer.
-                bool positive = positiveAngularDifference <= negativeAngularDifferece;
+                bool positive = positiveAngularDifference <= negativeAngularDifference;
                 Vector2 directedMovement = Vector3.Project(movement, useOriginalDirection ? positive ? originalPositiveDirection : originalNegativeDirection : positive ? positiveDirection : negativeDirection);
                 MoveSelectedGroup(directedMovement.magnitude * (positive ? 1 : -1) * (useOriginalDirection ? DragAndDropSpeed : CircularDragAndDropSpeed));
             }
@@ -672,62 +672,58 @@ public class Sphere : MonoBehaviour {
 
         float minAngularDifference = float.MaxValue;
 
-        Vector2 xPositiveDirection = Vector2.zero;
-        Vector2 xNegativeDirection = Vector2.zero;
+        Vector2 chosenPositiveDirection = Vector2.zero;
+        Vector2 chosenNegativeDirection = Vector2.zero;
 
         foreach (SphereSegmentGroup group in groups) {
             // Only groups the segment carries an ID for can be chosen. The other drag direction is
             // the segment direction reflected across the plane that holds the segment center and
             // the rotation axis. The group whose direction lies closest to the drag wins.
             if (selectedSegment.ContainsID(group.ID)) {
-                foreach (Vector3 llv3 in selectedSegment.GetDirections(group.ID)) {
-                    Vector3 lv3 = Quaternion.Inverse(Camera.main.transform.rotation) * llv3;
-                    Quaternion quaternion = Quaternion.Inverse(Camera.main.transform.rotation);
-                    Vector3 v = llv3;
-                    Vector3 rv3 = new Vector3();
-                    Vector3 ds = Vector3.Cross(selectedSegment.Center, group.RotationAxis);
-                    rv3 = quaternion * Vector3.Reflect(v, ds.normalized);
-                    float pad = Vector2.Angle(direction, lv3);
-                    float nad = Vector2.Angle(direction, rv3);
+                foreach (Vector3 segmentDirection in selectedSegment.GetDirections(group.ID)) {
+                    Vector3 positive = Quaternion.Inverse(Camera.main.transform.rotation) * segmentDirection;
+                    Vector3 negative = Quaternion.Inverse(Camera.main.transform.rotation) * Vector3.Reflect(segmentDirection, Vector3.Cross(selectedSegment.Center, group.RotationAxis).normalized);
+                    float positiveAngularDifference = Vector2.Angle(direction, positive);
+                    float negativeAngularDifference = Vector2.Angle(direction, negative);
 
-                    float cpad = Mathf.Min(pad, nad);                
+                    float angularDifference = Mathf.Min(positiveAngularDifference, negativeAngularDifference);
 
-                    if (cpad < minAngularDifference) {
-                        minAngularDifference = cpad;
+                    if (angularDifference < minAngularDifference) {
+                        minAngularDifference = angularDifference;
                         chosenGroup = group;
-                        xPositiveDirection = lv3;
-                        xNegativeDirection = rv3;
+                        chosenPositiveDirection = positive;
+                        chosenNegativeDirection = negative;
                     }
                 }					
             }
         }
 
-        originalPositiveDirection = positiveDirection = xPositiveDirection;
-        originalNegativeDirection = negativeDirection = xNegativeDirection;
+        originalPositiveDirection = positiveDirection = chosenPositiveDirection;
+        originalNegativeDirection = negativeDirection = chosenNegativeDirection;
 
         return chosenGroup;
     }
 
     void UpdatePositiveDirection(Vector2 direction) {
         float minAngularDifference = float.MaxValue;
-        Vector2 xPositiveDirection = Vector2.zero;
-        Vector2 xNegativeDirection = Vector2.zero;
-        foreach (Vector3 llv3 in selectedSegment.GetDirections(selectedGroup.ID)) {
+        Vector2 chosenPositiveDirection = Vector2.zero;
+        Vector2 chosenNegativeDirection = Vector2.zero;
+        foreach (Vector3 segmentDirection in selectedSegment.GetDirections(selectedGroup.ID)) {
             // Rotate the stored directions by how far the segment has turned since its rotation
             // was saved, so they follow the segment during a circular drag.
-            Vector3 lv3 = Quaternion.Inverse(Camera.main.transform.rotation) * selectedSegment.Rotation * Quaternion.Inverse(selectedSegment.SavedRotation) * llv3;
-            Vector3 rv3 = Quaternion.Inverse(Camera.main.transform.rotation) * Vector3.Reflect(selectedSegment.Rotation * Quaternion.Inverse(selectedSegment.SavedRotation) * llv3, Vector3.Cross(selectedSegment.Center, selectedGroup.RotationAxis).normalized);
-            float pad = Vector2.Angle(direction, lv3);
-            float nad = Vector2.Angle(direction, rv3);
-            float cpad = Mathf.Min(pad, nad);
-            if (cpad < minAngularDifference) {
-                minAngularDifference = cpad;
-                xPositiveDirection = lv3;
-                xNegativeDirection = rv3;
+            Vector3 positive = Quaternion.Inverse(Camera.main.transform.rotation) * selectedSegment.Rotation * Quaternion.Inverse(selectedSegment.SavedRotation) * segmentDirection;
+            Vector3 negative = Quaternion.Inverse(Camera.main.transform.rotation) * Vector3.Reflect(selectedSegment.Rotation * Quaternion.Inverse(selectedSegment.SavedRotation) * segmentDirection, Vector3.Cross(selectedSegment.Center, selectedGroup.RotationAxis).normalized);
+            float positiveAngularDifference = Vector2.Angle(direction, positive);
+            float negativeAngularDifference = Vector2.Angle(direction, negative);
+            float angularDifference = Mathf.Min(positiveAngularDifference, negativeAngularDifference);
+            if (angularDifference < minAngularDifference) {
+                minAngularDifference = angularDifference;
+                chosenPositiveDirection = positive;
+                chosenNegativeDirection = negative;
             }
         }
-        positiveDirection = xPositiveDirection;
-        negativeDirection = xNegativeDirection;
+        positiveDirection = chosenPositiveDirection;
+        negativeDirection = chosenNegativeDirection;
     }
 
     void FixedUpdate() {
