@@ -314,9 +314,9 @@ public class GameAnimator : MonoBehaviour
             {
                 lastRotation = false;
                 animating = false;
-				var proMode = SphereSwitcher.Instance.CurrentSphereType == SphereSwitcher.SphereType.EightColors;
-                TimeText.gameObject.SetActive(proMode);
-	            ProMovesText.gameObject.SetActive(proMode && PlayerPrefs.GetInt("ProModeOn", 0) == 1);
+				var eightColors = SphereSwitcher.Instance.CurrentSphereType == SphereSwitcher.SphereType.EightColors;
+                TimeText.gameObject.SetActive(eightColors);
+	            ProMovesText.gameObject.SetActive(eightColors && PlayerPrefs.GetInt("ProModeOn", 0) == 1);
 
                 Sphere.StopAnimation();
                 CameraBehaviour.StopAnimation();
