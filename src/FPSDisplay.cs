@@ -18,7 +18,6 @@ public class FPSDisplay : MonoBehaviour {
 		float msec = deltaTime * 1000.0f;
 		float fps = 1.0f / deltaTime;
 
-		string text = string.Format("{0:0.0} ms ({1:0.} fps)", msec, fps);
-		_txt.text = text;
+		_txt.text = string.Format("{0:0.0} ms ({1:0.} fps)", msec, fps);
 	}
 }

@@ -12,7 +12,7 @@ public class Pool : MonoBehaviour {
 		this.ObjectToPool = ObjectToPool;
 
 		for (int i = 0; i < ObjectPool.Length; i++) {
-			ObjectPool[i] = (GameObject)GameObject.Instantiate(ObjectToPool);
+			ObjectPool[i] = GameObject.Instantiate(ObjectToPool);
 			ObjectPool[i].SetActive(false);
 		}
 	}
@@ -30,7 +30,7 @@ public class Pool : MonoBehaviour {
 					return ObjectPool[i];
 				}
 			} else {
-				ObjectPool[i] = (GameObject)GameObject.Instantiate(ObjectToPool);
+				ObjectPool[i] = GameObject.Instantiate(ObjectToPool);
 				ObjectPool[i].SetActive(false);
 			}
 		}

@@ -15,7 +15,7 @@ public class UIProModeToggle : MonoBehaviour {
 
 
 	void Start() {
-		bool onoff = (PlayerPrefs.GetInt("ProModeOn", 0) == 1) ? true : false;
+		bool onoff = PlayerPrefs.GetInt("ProModeOn", 0) == 1;
 		foreach (Toggle t in Toggles) {
 			// Setting isOn fires onValueChanged, so listeners are swapped out first; otherwise
 			// ToggleProMode would run and rewrite the saved value.
@@ -31,7 +31,7 @@ public class UIProModeToggle : MonoBehaviour {
 
 	public void UnlockProMode() {
 		foreach (Image proModeImage in ProModeToggleImages) {
-			proModeImage.color = new Color(1, 1, 1, 1);
+			proModeImage.color = Color.white;
 		}
 		foreach (Toggle toggle in Toggles) {
 			toggle.interactable = true;
@@ -51,7 +51,7 @@ public class UIProModeToggle : MonoBehaviour {
 	public void ShowProMode() {
 		if (PlayerPrefs.GetInt("LastAssembledType", 0) == 3) {
 			foreach (Image proModeImage in ProModeToggleImages) {
-				proModeImage.color = new Color(1, 1, 1, 1);
+				proModeImage.color = Color.white;
 			}
 			foreach (Toggle toggle in Toggles) {
 				toggle.interactable = true;

@@ -19,8 +19,8 @@ public class UISoundToggle : MonoBehaviour {
     /// missing key counts as on.
     /// </summary>
     private void OnEnable() {
-        bool soundOn = (PlayerPrefs.GetInt("SoundOn", 1) == 1) ? true : false;
-        bool musicOn = (PlayerPrefs.GetInt("MusicOn", 1) == 1) ? true : false;
+        bool soundOn = PlayerPrefs.GetInt("SoundOn", 1) == 1;
+        bool musicOn = PlayerPrefs.GetInt("MusicOn", 1) == 1;
 
         foreach (Toggle t in SoundToggles) {
             // Listeners are detached so that setting isOn does not call ToggleSound and save the
