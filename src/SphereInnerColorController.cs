@@ -4,7 +4,7 @@ using DG.Tweening;
 public class SphereInnerColorController : MonoBehaviour
 {
     public static SphereInnerColorController Instance;
-    MeshRenderer _mR = null;
+    MeshRenderer _meshRenderer = null;
 
     /// <summary>
     /// Registered on enable and cleared only on destroy, so a disabled instance stays reachable.
@@ -21,7 +21,7 @@ public class SphereInnerColorController : MonoBehaviour
 
     void Awake()
     {
-        _mR = GetComponent<MeshRenderer>();
+        _meshRenderer = GetComponent<MeshRenderer>();
     }
 
     /// <summary>
@@ -29,13 +29,13 @@ public class SphereInnerColorController : MonoBehaviour
     /// </summary>
     public void StartWinAnimation()
     {
-        _mR.material.DOColor(Color.white, "_Color", 2.0f);
+        _meshRenderer.material.DOColor(Color.white, "_Color", 2.0f);
         Invoke("EndWinAnimation", 2.0f);
     }
 
     void EndWinAnimation()
     {
-        _mR.material.DOColor(Color.black, "_Color", 2.0f);
+        _meshRenderer.material.DOColor(Color.black, "_Color", 2.0f);
     }
 
     /// <summary>
@@ -44,7 +44,7 @@ public class SphereInnerColorController : MonoBehaviour
     public void Reset()
     {
         CancelInvoke();
-        _mR.material.DOKill();
-        _mR.material.SetColor("_Color", Color.black);
+        _meshRenderer.material.DOKill();
+        _meshRenderer.material.SetColor("_Color", Color.black);
     }
 }

@@ -4,9 +4,6 @@ using DG.Tweening;
 public class UISettings : MonoBehaviour {
 	public EasyTween[] Tweens;
 
-	public UISettings() {
-	}
-
 	public void Open(){
 		gameObject.SetActive (true);
 
@@ -14,12 +11,12 @@ public class UISettings : MonoBehaviour {
 
 	public void Close(){
 		float LongestAnim = 0;
-		foreach(EasyTween E in Tweens){
-			float Duration = E.GetAnimationDuration();
+		foreach(EasyTween tween in Tweens){
+			float Duration = tween.GetAnimationDuration();
 			if(Duration > LongestAnim){
 				LongestAnim = Duration;
 			}
-			E.OpenCloseObjectAnimation();
+			tween.OpenCloseObjectAnimation();
 		}
 		// Unscaled time, so hiding still happens when paused; with no tweens the delay is zero.
 		DOVirtual.DelayedCall (LongestAnim, close, true);

@@ -10,7 +10,7 @@ public class UIStatsLoadingText : MonoBehaviour {
     public float Delay;
 
     private Text Text;
-    private string text;
+    private string baseText;
 
     private void OnEnable() {
         StartCoroutine(onEnable());
@@ -20,7 +20,7 @@ public class UIStatsLoadingText : MonoBehaviour {
         // Captures the base text only once; re-enabling mid-cycle would otherwise keep the dots.
         if (Text == null) {
             Text = GetComponent<Text>();
-            text = Text.text;
+            baseText = Text.text;
         }
 
         // The coroutine stops when the object is disabled. Each Delay it adds one dot, then resets
@@ -28,7 +28,7 @@ public class UIStatsLoadingText : MonoBehaviour {
         while (true) {
             yield return new WaitForSeconds(Delay);
             if (Text.text.EndsWith("...")) {
-                Text.text = text;
+                Text.text = baseText;
             } else {
                 Text.text += ".";
             }

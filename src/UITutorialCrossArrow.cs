@@ -15,10 +15,10 @@ public class UITutorialCrossArrow : MonoBehaviour {
     }
 
     private void Update() {
-        var temp = rectTransform.eulerAngles;
+        var angles = rectTransform.eulerAngles;
         // At 180 the arrow makes half a turn per second.
-        temp.z += RotationSpeed * Time.deltaTime;
-        rectTransform.eulerAngles = temp;
+        angles.z += RotationSpeed * Time.deltaTime;
+        rectTransform.eulerAngles = angles;
 
         // Resets the child's world rotation every frame, so it stays upright while the parent
         // spins.
