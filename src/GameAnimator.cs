@@ -180,9 +180,9 @@ public class GameAnimator : MonoBehaviour
 					break;
 				}
 
-				// Types below 3 have a tutorial; winning while its tutorial flag is 1 counts as a
-				// regular win of that level.
-				if(intSphereType < 3)
+				// Types below EightColors have a tutorial; winning while its tutorial flag is 1 counts
+				// as a regular win of that level.
+				if(intSphereType < (int)SphereSwitcher.SphereType.EightColors)
 				{
 					if(PlayerPrefs.GetInt("Tutorial" + (intSphereType - 1), 0) == 1)
 					{

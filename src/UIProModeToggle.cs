@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Mirrors the saved pro-mode flag on several toggles and keeps them greyed out until
-/// LastAssembledType reaches 3.
+/// LastAssembledType reaches EightColors.
 /// </summary>
 public class UIProModeToggle : MonoBehaviour {
 	
@@ -25,7 +25,7 @@ public class UIProModeToggle : MonoBehaviour {
 			t.onValueChanged = te;
 		}
 		toggleProMode(onoff);
-		if (PlayerPrefs.GetInt("LastAssembledType", 0) < 3)
+		if (PlayerPrefs.GetInt("LastAssembledType", 0) < (int)SphereSwitcher.SphereType.EightColors)
 			HideProMode();
 	}
 
@@ -49,7 +49,7 @@ public class UIProModeToggle : MonoBehaviour {
 	}
 
 	public void ShowProMode() {
-		if (PlayerPrefs.GetInt("LastAssembledType", 0) == 3) {
+		if (PlayerPrefs.GetInt("LastAssembledType", 0) == (int)SphereSwitcher.SphereType.EightColors) {
 			foreach (Image proModeImage in ProModeToggleImages) {
 				proModeImage.color = Color.white;
 			}
