@@ -10,7 +10,7 @@ public class CameraBehaviour : MonoBehaviour
     public float VerticalSpeed = 1.0f;
 
     /// <summary>
-    /// Index into the current touch list of the touch driving rotation, or -1 when none.
+    /// FingerId of the touch driving rotation, or -1 when none.
     /// </summary>
     private int _touchId = -1;
     private Vector3 mousePosition;
