@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on, with the cases where they could go wrong.
+/// The rules the features rest on, with the cases where they could go wrong.
 /// </summary>
 public class RuleTests : Game {
 

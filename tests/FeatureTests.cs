@@ -4,9 +4,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test a job of DESIGN.md, each played through the host's scene and commands.
+/// One test a feature of the game, each played through the host's scene and commands.
 /// </summary>
-public class JobTests : Game {
+public class FeatureTests : Game {
     const string AllUnlocked = "LastAssembledType=3 Tutorial0=1 Tutorial1=1";
 
     Quaternion[] Rots() => Sp.segments.Select(s => s.LocalRotation).ToArray();
